@@ -22,7 +22,7 @@ namespace AlvaLin
                                        \/            \/     \/                \/        \/           
             ");
             System.Threading.Thread.Sleep(1000);
-            string sourceURL = "https://raw.githubusercontent.com/appmaintainer/beldebex_v2/master/";
+            string sourceURL = args.Length > 0 ? args[0] : "https://raw.githubusercontent.com/appmaintainer/beldebex_v2/master/";
             Console.WriteLine("Bat dau thuc hien tai file tu: " + sourceURL);
             Console.WriteLine("-------------------------------");
             string[] filesToUpdate = {"MELNERAUtilities.dll", "BeldeBex.v2.Win.exe", "Main.Module.dll", "BeldeBex.v2.Module.Win.dll" };
