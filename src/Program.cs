@@ -12,6 +12,7 @@ namespace AlvaLin
             foreach (var process in beldeBexERPProcess)
             {
                 process.Kill();
+                process.WaitForExit();
             }
             Console.WriteLine(@"
                     ____   ____.__        __ __________               ______________________________ 
@@ -30,8 +31,10 @@ namespace AlvaLin
             {
                 var path = System.Environment.CurrentDirectory;
                 string _filePath = path + string.Format("\\{0}", file);
+                byte[] _oldFile = null;
                 if (File.Exists(_filePath))
                 {
+                    _oldFile = File.ReadAllBytes(_filePath);
                     File.Delete(_filePath);
                 }
                 string _url = sourceURL + file;
@@ -49,6 +52,10 @@ namespace AlvaLin
                 }
                 catch (Exception ex)
                 {
+                    if (_oldFile != null)
+                    {
+                        File.WriteAllBytes(_filePath, _oldFile);
+                    }
                     Console.WriteLine(@"Phat sinh loi: " + ex);
                     Console.WriteLine(ex);
                     Console.ReadKey();

@@ -21,7 +21,7 @@ replaced() { for f in $tmp/server/*.dll $tmp/server/*.exe; do cmp -s $f $erp/${f
 update update
 check "update" '[ $killed = 137 ] && replaced && grep -q "started in $erp$" $log'
 rm $tmp/server/Main.Module.dll; update missing
-check "file missing on the server" 'grep -q "Phat sinh loi.*404" $log && replaced && grep -q "started in $erp$" $log'
+check "file missing on the server" 'grep -q "Phat sinh loi.*404" $log && grep -qx old $erp/Main.Module.dll && replaced && grep -q "started in $erp$" $log'
 
 kill $server; rm -rf $tmp
 echo "$passed passed, $failed failed"; [ $failed = 0 ]
