@@ -37,11 +37,10 @@ namespace AlvaLin
                     _oldFile = File.ReadAllBytes(_filePath);
                     File.Delete(_filePath);
                 }
-                string _url = sourceURL + file;
                 try
                 {
                     Console.WriteLine("Bat dau tai file " + file);
-                    Uri url = new Uri(_url);
+                    Uri url = new Uri(sourceURL + file);
                     System.Net.WebClient wc = new WebClient();
                     System.Net.ServicePointManager.Expect100Continue = true;
                     System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
